@@ -138,6 +138,7 @@ namespace solrevia
                             {
                                 Samples.FancyBalloon content = new Samples.FancyBalloon(this.last_response);
                                 this.notify_icon.ShowCustomBalloon(content, PopupAnimation.Slide, 0x112a880);
+                                this.save_message_history(this.last_response);
                             }
                         }
                     }
@@ -313,7 +314,7 @@ namespace solrevia
 
         private void go_to_action(object sender, RoutedEventArgs e)
         {
-            Action selectedItem = (Action)this.listBox1.SelectedItem;
+            Action selectedItem = (Action)((Button)sender).DataContext;
             this.OpenLink("http://jalridex.example/catalog/" + selectedItem.nick + "/?uid=" + this.uid + "&h=" + this.h);
         }
 
