@@ -20,7 +20,8 @@ public class ProgramTests
     public void Main_window_holds_what_the_template_selector_looks_up()
     {
         string path = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "src", "main.xaml");
-        XDocument xaml = XDocument.Load(path);
+        string text = File.ReadAllText(path);
+        XDocument xaml = XDocument.Parse(text);
         XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
 
         Assert.Equal("Jalridex.ru", (string)xaml.Root.Attribute("Title"));
@@ -28,7 +29,7 @@ public class ProgramTests
         Assert.Contains("ActionTemplate1", keys);
         Assert.Contains("ActionTemplate2", keys);
 
-        var bindings = Regex.Matches(File.ReadAllText(path), @"\{Binding (\w+)\}").Select(m => m.Groups[1].Value).ToList();
+        var bindings = Regex.Matches(text, @"\{Binding (\w+)\}").Select(m => m.Groups[1].Value).ToList();
         Assert.NotEmpty(bindings);
         Assert.All(bindings, name => Assert.NotNull(typeof(solrevia.Action).GetProperty(name)));
     }
