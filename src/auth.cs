@@ -59,6 +59,8 @@ namespace solrevia
                 return;
             }
 
+            TimerTick = 0;
+            response_result = "";
             WebRequest wrq = WebRequest.Create("http://pricehost.example/client/auth.php?email=" + Uri.EscapeDataString(email.Text) + "&password=" + Uri.EscapeDataString(password.Password));
             wrq.BeginGetResponse(new AsyncCallback(OnResponse), wrq);
 
@@ -87,11 +89,11 @@ namespace solrevia
                         {
                             string setting_xml = "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
                             setting_xml += "<settings>";
-                            setting_xml += "<first_name>" + xd["auth"]["result"]["first_name"].InnerText + "</first_name>";
-                            setting_xml += "<last_name>" + xd["auth"]["result"]["last_name"].InnerText + "</last_name>";
-                            setting_xml += "<u>" + xd["auth"]["result"]["u"].InnerText + "</u>";
-                            setting_xml += "<h>" + xd["auth"]["result"]["h"].InnerText + "</h>";
-                            setting_xml += "<up>" + xd["auth"]["result"]["up"].InnerText + "</up>";
+                            setting_xml += "<first_name>" + xd["auth"]["result"]["first_name"].InnerXml + "</first_name>";
+                            setting_xml += "<last_name>" + xd["auth"]["result"]["last_name"].InnerXml + "</last_name>";
+                            setting_xml += "<u>" + xd["auth"]["result"]["u"].InnerXml + "</u>";
+                            setting_xml += "<h>" + xd["auth"]["result"]["h"].InnerXml + "</h>";
+                            setting_xml += "<up>" + xd["auth"]["result"]["up"].InnerXml + "</up>";
                             setting_xml += "</settings>";
 
                             XmlDocument settings_xd = new XmlDocument();
@@ -119,8 +121,9 @@ namespace solrevia
                             button1.IsEnabled = true;
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        System.Windows.MessageBox.Show(ex.Message);
                         button1.IsEnabled = true;
                     }
                     wrq.Abort();
@@ -140,25 +143,35 @@ namespace solrevia
             {
                 response = request.EndGetResponse(ar);
             }
-            catch (WebException)
+            catch (WebException ex)
             {
+                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(() =>
+                    {
+                        _timer.Stop();
+                        System.Windows.MessageBox.Show(ex.Message);
+                        button1.IsEnabled = true;
+                    }
+                ));
                 return;
             }
-            Stream streamResponse = response.GetResponseStream();
-
-            StreamReader sr = new StreamReader(streamResponse);
-            string strLine;
-            string strResult;
-            strResult = "";
-
-            while ((strLine = sr.ReadLine()) != null)
+            using (response)
             {
-                strResult += strLine;
-            }
+                Stream streamResponse = response.GetResponseStream();
 
-            streamResponse.Close();
-            response.Close();
-            response_result = strResult;
+                StreamReader sr = new StreamReader(streamResponse);
+                string strLine;
+                string strResult;
+                strResult = "";
+
+                while ((strLine = sr.ReadLine()) != null)
+                {
+                    strResult += strLine;
+                }
+
+                streamResponse.Close();
+                response.Close();
+                response_result = strResult;
+            }
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(() =>
                 {
                     return;

@@ -233,18 +233,20 @@ namespace solrevia
             try
             {
                 WebRequest wr = (WebRequest)ar.AsyncState;
-                WebResponse resp = wr.EndGetResponse(ar);
-                Stream respStream = resp.GetResponseStream();
-                StreamReader reader = new StreamReader(respStream);
-                string outputData;
-                string respResult = "";
-                while ((outputData = reader.ReadLine()) != null)
+                using (WebResponse resp = wr.EndGetResponse(ar))
                 {
-                    respResult += outputData;
+                    Stream respStream = resp.GetResponseStream();
+                    StreamReader reader = new StreamReader(respStream);
+                    string outputData;
+                    string respResult = "";
+                    while ((outputData = reader.ReadLine()) != null)
+                    {
+                        respResult += outputData;
+                    }
+                    respStream.Close();
+                    resp.Close();
+                    this.response_result = respResult;
                 }
-                respStream.Close();
-                resp.Close();
-                this.response_result = respResult;
             }
             catch (Exception)
             {
