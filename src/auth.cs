@@ -84,8 +84,8 @@ namespace solrevia
                         XmlDocument xd = new XmlDocument();
                         xd.LoadXml(response_result);
 
-                        String sTargetURL = xd["auth"]["result"]["status"].InnerText;
-                        if (sTargetURL == "ok")
+                        string status = xd["auth"]["result"]["status"].InnerText;
+                        if (status == "ok")
                         {
                             string setting_xml = "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
                             setting_xml += "<settings>";
@@ -110,14 +110,14 @@ namespace solrevia
 
                             settings_xd.Save(account_setting_folder);
                             button1.IsEnabled = true;
-                            Window localavailability = new main();
+                            Window main_window = new main();
                             this.Visibility = Visibility.Collapsed;
-                            localavailability.Show();
+                            main_window.Show();
                             this.Close();
                         }
                         else
                         {
-                            System.Windows.MessageBox.Show(xd["auth"]["result"]["status"].InnerText);
+                            System.Windows.MessageBox.Show(status);
                             button1.IsEnabled = true;
                         }
                     }
