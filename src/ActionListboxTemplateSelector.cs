@@ -11,11 +11,11 @@ namespace solrevia
         {
             Action action = (Action)item;
             Window mainWindow = Application.Current.MainWindow;
-            foreach (Window window2 in Application.Current.Windows)
+            foreach (Window window in Application.Current.Windows)
             {
-                if (window2.Title == "Jalridex.ru")
+                if (window.Title == "Jalridex.ru")
                 {
-                    mainWindow = window2;
+                    mainWindow = window;
                     break;
                 }
             }

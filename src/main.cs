@@ -136,8 +136,8 @@ namespace solrevia
                             this.make_item_list(items);
                             if ((this.last_response != null) && (this.last_response["response"]["message"] != null))
                             {
-                                Samples.FancyBalloon content = new Samples.FancyBalloon(this.last_response);
-                                this.notify_icon.ShowCustomBalloon(content, PopupAnimation.Slide, 0x112a880);
+                                Samples.FancyBalloon balloon = new Samples.FancyBalloon(this.last_response);
+                                this.notify_icon.ShowCustomBalloon(balloon, PopupAnimation.Slide, 0x112a880);
                                 this.save_message_history(this.last_response);
                             }
                         }
@@ -157,7 +157,7 @@ namespace solrevia
         {
             if (xml["response"]["message_name"] != null)
             {
-                XmlElement element;
+                XmlElement last_messages;
 
                 XmlDocument settings = new XmlDocument();
                 string path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "solrevia");
@@ -172,25 +172,25 @@ namespace solrevia
 
                 if (settings["settings"]["last_messages"] == null)
                 {
-                    element = settings.CreateElement("last_messages");
+                    last_messages = settings.CreateElement("last_messages");
                 }
                 else
                 {
-                    element = settings["settings"]["last_messages"];
+                    last_messages = settings["settings"]["last_messages"];
                 }
 
-                XmlElement newChild = settings.CreateElement("message");
-                XmlElement ement5 = settings.CreateElement("name");
-                ement5.InnerText = xml["response"]["message_name"].InnerText;
-                newChild.AppendChild(ement5);
-                XmlElement ement6 = settings.CreateElement("dt");
-                ement6.InnerText = xml["response"]["message_dt"].InnerText;
-                newChild.AppendChild(ement6);
-                XmlElement ement7 = settings.CreateElement("xaml");
-                ement7.InnerXml = xml["response"]["message"].InnerXml;
-                newChild.AppendChild(ement7);
-                element.AppendChild(newChild);
-                settings["settings"].AppendChild(element);
+                XmlElement message = settings.CreateElement("message");
+                XmlElement name = settings.CreateElement("name");
+                name.InnerText = xml["response"]["message_name"].InnerText;
+                message.AppendChild(name);
+                XmlElement dt = settings.CreateElement("dt");
+                dt.InnerText = xml["response"]["message_dt"].InnerText;
+                message.AppendChild(dt);
+                XmlElement xaml = settings.CreateElement("xaml");
+                xaml.InnerXml = xml["response"]["message"].InnerXml;
+                message.AppendChild(xaml);
+                last_messages.AppendChild(message);
+                settings["settings"].AppendChild(last_messages);
                 settings.Save(path);
 
             }
@@ -209,19 +209,19 @@ namespace solrevia
                 this.itemsList = new ArrayList();
                 Action item = new Action("-1", "Romanson", "Romanson", "Текущие акции", "До конца акции 2 ч. 22 мин.", "0", "-35%");
                 this.itemsList.Add(item);
-                string str = "";
+                string background = "";
                 for (int i = 0; i < items["response"]["actions"]["current"].ChildNodes.Count; i++)
                 {
                     if (i % 2 == 0)
                     {
-                        str = "aaa";
+                        background = "aaa";
                     }
                     else
                     {
-                        str = "0";
+                        background = "0";
                     }
-                    Action action2 = new Action(items["response"]["actions"]["current"].ChildNodes[i]["id"].InnerText, items["response"]["actions"]["current"].ChildNodes[i]["nick"].InnerText, items["response"]["actions"]["current"].ChildNodes[i]["name"].InnerText, items["response"]["actions"]["current"].ChildNodes[i]["what_is_it"].InnerText, items["response"]["actions"]["current"].ChildNodes[i]["time_left"].InnerText, str, "-" + items["response"]["actions"]["current"].ChildNodes[i]["max_discount"].InnerText + "%");
-                    this.itemsList.Add(action2);
+                    Action action = new Action(items["response"]["actions"]["current"].ChildNodes[i]["id"].InnerText, items["response"]["actions"]["current"].ChildNodes[i]["nick"].InnerText, items["response"]["actions"]["current"].ChildNodes[i]["name"].InnerText, items["response"]["actions"]["current"].ChildNodes[i]["what_is_it"].InnerText, items["response"]["actions"]["current"].ChildNodes[i]["time_left"].InnerText, background, "-" + items["response"]["actions"]["current"].ChildNodes[i]["max_discount"].InnerText + "%");
+                    this.itemsList.Add(action);
                 }
                 this.listBox1.ItemsSource = this.itemsList;
             }
@@ -279,10 +279,10 @@ namespace solrevia
             if (this.isWiden)
             {
                 rectangle.CaptureMouse();
-                double num = e.GetPosition(this).X + 5.0;
-                if (num > 0.0)
+                double width = e.GetPosition(this).X + 5.0;
+                if (width > 0.0)
                 {
-                    base.Width = num;
+                    base.Width = width;
                 }
             }
         }
@@ -300,10 +300,10 @@ namespace solrevia
             if (this.isWiden)
             {
                 rectangle.CaptureMouse();
-                double num = e.GetPosition(this).Y + 5.0;
-                if (num > 0.0)
+                double height = e.GetPosition(this).Y + 5.0;
+                if (height > 0.0)
                 {
-                    base.Height = num;
+                    base.Height = height;
                 }
             }
         }
@@ -404,13 +404,13 @@ namespace solrevia
         {
             if ((this.last_response != null) && (this.last_response["response"]["message"] != null))
             {
-                Samples.FancyBalloon content = new Samples.FancyBalloon(this.last_response);
-                this.notify_icon.ShowCustomBalloon(content, PopupAnimation.Slide, 0x9c40);
+                Samples.FancyBalloon balloon = new Samples.FancyBalloon(this.last_response);
+                this.notify_icon.ShowCustomBalloon(balloon, PopupAnimation.Slide, 0x9c40);
             }
             else
             {
-                Samples.FancyBalloon balloon2 = new Samples.FancyBalloon();
-                this.notify_icon.ShowCustomBalloon(balloon2, PopupAnimation.Slide, 0x9c40);
+                Samples.FancyBalloon balloon = new Samples.FancyBalloon();
+                this.notify_icon.ShowCustomBalloon(balloon, PopupAnimation.Slide, 0x9c40);
             }
         }
 
