@@ -65,7 +65,7 @@ namespace solrevia
             wrq.BeginGetResponse(new AsyncCallback(OnResponse), wrq);
 
             _timer = new System.Windows.Threading.DispatcherTimer();
-            _timer.Interval = TimeSpan.FromMilliseconds(Convert.ToDouble(6000));
+            _timer.Interval = TimeSpan.FromMilliseconds(6000);
             _timer.Tick += new EventHandler((s, a) =>
             {
                 TimerTick++;
@@ -191,17 +191,13 @@ namespace solrevia
                 if (err.GetType().ToString() != "System.ComponentModel.Win32Exception")
                     try
                     {
-                        ProcessStartInfo sInfo = new ProcessStartInfo("IExplore.exe", sUrl);
-                        Process.Start(sInfo);
-                        sInfo = null;
+                        Process.Start(new ProcessStartInfo("IExplore.exe", sUrl));
                     }
                     catch (System.Exception)
                     {
                         try
                         {
-                            ProcessStartInfo sInfo = new ProcessStartInfo("IExplore.exe", sUrl);
-                            Process.Start(sInfo);
-                            sInfo = null;
+                            Process.Start(new ProcessStartInfo("IExplore.exe", sUrl));
                         }
                         catch (System.Exception)
                         {
@@ -212,9 +208,7 @@ namespace solrevia
 
                     try
                     {
-                        ProcessStartInfo sInfo = new ProcessStartInfo("IExplore.exe", sUrl);
-                        Process.Start(sInfo);
-                        sInfo = null;
+                        Process.Start(new ProcessStartInfo("IExplore.exe", sUrl));
                     }
                     catch (System.Exception)
                     {

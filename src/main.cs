@@ -72,7 +72,6 @@ namespace solrevia
             this.url_my_friends = this.url_my_friends + this.url_auth;
             this.url_my_addresses = this.url_my_addresses + this.url_auth;
             this.url_coupon_help = this.url_coupon_help + this.url_auth;
-            new ActionListboxTemplateSelector();
             this.itemsList = new ArrayList();
             Action item = new Action("-1", "Romanson", "Romanson", "Текущие акции", "До конца акции 2 ч. 22 мин.", "0", "-35%");
             this.itemsList.Add(item);
@@ -112,7 +111,7 @@ namespace solrevia
             WebRequest wrq = WebRequest.Create(this.url_request);
             wrq.BeginGetResponse(new AsyncCallback(this.OnResponse), wrq);
             _timer = new DispatcherTimer();
-            _timer.Interval = TimeSpan.FromMilliseconds(Convert.ToDouble(6000));
+            _timer.Interval = TimeSpan.FromMilliseconds(6000);
             _timer.Tick += delegate (object s, EventArgs a) {
                 this.TimerTick++;
                 if (this.TimerTick > this.wait_timeout)
