@@ -136,7 +136,7 @@ namespace solrevia
                             if ((this.last_response != null) && (this.last_response["response"]["message"] != null))
                             {
                                 Samples.FancyBalloon balloon = new Samples.FancyBalloon(this.last_response);
-                                this.notify_icon.ShowCustomBalloon(balloon, PopupAnimation.Slide, 0x112a880);
+                                this.notify_icon.ShowCustomBalloon(balloon, PopupAnimation.Slide, 18000000);
                                 this.save_message_history(this.last_response);
                             }
                         }
@@ -404,12 +404,12 @@ namespace solrevia
             if ((this.last_response != null) && (this.last_response["response"]["message"] != null))
             {
                 Samples.FancyBalloon balloon = new Samples.FancyBalloon(this.last_response);
-                this.notify_icon.ShowCustomBalloon(balloon, PopupAnimation.Slide, 0x9c40);
+                this.notify_icon.ShowCustomBalloon(balloon, PopupAnimation.Slide, 40000);
             }
             else
             {
                 Samples.FancyBalloon balloon = new Samples.FancyBalloon();
-                this.notify_icon.ShowCustomBalloon(balloon, PopupAnimation.Slide, 0x9c40);
+                this.notify_icon.ShowCustomBalloon(balloon, PopupAnimation.Slide, 40000);
             }
         }
 
