@@ -22,7 +22,7 @@ namespace solrevia
         private string response_result = "";
         private string how_to_use_url = "http://pricehost.example/ip_client_help/";
         private string registration_url = "http://client.pricehost.example/";
-        private string remaind_password_url = "http://pricehost.example/remaind_password/";
+        private string remind_password_url = "http://pricehost.example/remaind_password/";
         private int wait_timeout = 60;
         public auth()
         {
@@ -233,7 +233,7 @@ namespace solrevia
 
         private void remember_password(object sender, MouseButtonEventArgs e)
         {
-            OpenLink(remaind_password_url);
+            OpenLink(remind_password_url);
         }
 
         private void email_label(object sender, MouseButtonEventArgs e)
